@@ -1,0 +1,10 @@
+global using System;
+global using System.Buffers;
+global using System.Collections.Generic;
+global using System.Linq;
+global using System.Runtime.InteropServices;
+global using System.Text;
+global using System.Threading.Tasks;
+global using Microsoft.Extensions.Logging;
+global using Microsoft.Extensions.Logging.Abstractions;
+global using Screen = System.Windows.Forms.Screen;
