@@ -12,6 +12,7 @@ public record MouseEvent(string WebId, MouseEventType Type, MousePosition Absolu
     /// </summary>
     string IWebStreamPart.WebId
     {
+        get => WebId;
         init => WebId = value;
     }
 }
@@ -24,6 +25,7 @@ public record KeyboardEvent(string WebId, KeyboardEventType Type, string Key, st
 {
     string IWebStreamPart.WebId
     {
+        get => WebId;
         init => WebId = value;
     }
 }
@@ -32,6 +34,7 @@ public record UploadFilePart(string WebId, Guid GroupId, byte[] Data, long Offse
 {
     string IWebStreamPart.WebId
     {
+        get => WebId;
         init => WebId = value;
     }
 }
