@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using CaltaVo.Api;
+using CaltaVo.Contracts.SignalR.Interfaces;
 using CaltaVo.Contracts.SignalR.Models;
 
 /// <summary>
@@ -11,6 +12,18 @@ using CaltaVo.Contracts.SignalR.Models;
 /// </summary>
 interface IRemoteSessionHub : IAsyncDisposable
 {
+    ConnectionState State { get; }
+
+    /// <summary>
+    /// Raised when the session connects or its connection is lost.
+    /// </summary>
+    event EventHandler<ConnectionStateEventArgs>? ConnectionStateChanged;
+
+    /// <summary>
+    /// Raised with the number of web clients whenever one joins or leaves.
+    /// </summary>
+    event EventHandler<ClientsCountEventArgs>? ClientsCountChanged;
+
     /// <summary>
     /// Returns a nullable string, so callers must handle null. The observer passed here is the
     /// object that receives the session's incoming requests.

@@ -1,6 +1,6 @@
 internal class InteractiveControls : IMessageDialog
 {
-    public bool? ShowMessageBox(string text, string caption, MessageButtons buttons, MessageIcon icon)
+    public bool? Show(string text, string caption, MessageButtons buttons, MessageIcon icon)
     {
         var dialogResult = System.Windows.Forms.MessageBox.Show(
             text, 

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using CaltaVo;
 using CaltaVo.Clipboard.Windows.Models;
 using CaltaVo.Clipboard.Windows.Services;
 using CaltaVo.Contracts.SignalR.Interfaces;

@@ -25,14 +25,14 @@ internal class SendFilesViewModel : FileTransferViewModelBase
 			// Only one path that names an existing file is sent as is; a single folder or several
 			// paths go through the zip step.
 			if (filePaths.Length is 1 && File.Exists(filePaths[0]))
-				await SendFile(webId, filePaths[0], readingFilesService, ReadCancellationTokenSource.Token);
+				await SendFile(webId, filePaths[0], readingFilesService, _cts.Token);
 			else
 			{
-				var zipFile = await readingFilesService.ZipFiles(filePaths, ReadCancellationTokenSource.Token);
+				var zipFile = await readingFilesService.ZipFiles(filePaths, _cts.Token);
 
 				try
 				{
-					await SendFile(webId, zipFile, readingFilesService, ReadCancellationTokenSource.Token);
+					await SendFile(webId, zipFile, readingFilesService, _cts.Token);
 				}
 				finally
 				{
@@ -75,7 +75,7 @@ internal class SendFilesViewModel : FileTransferViewModelBase
 			// Offset is where the part starts, e.g. parts of 4 and 3 bytes go at 0 and 4.
 			var request = new DownloadFilePartRequest(part, offset, fileInfoRequest);
 
-			await HubClient.DownloadFilePart(webId, request, cancellationToken);
+			await _hubClient.DownloadFilePart(webId, request, cancellationToken);
 
 			// Posted to the UI thread without waiting, so the next part's upload is not held up.
 			Application.Current.Dispatcher.BeginInvoke(new Action(() => ProgressValue += part.Length), Array.Empty<object>());
@@ -88,6 +88,6 @@ internal class SendFilesViewModel : FileTransferViewModelBase
 	{
 		var request = new CancelDownloadFilesRequest();
 
-		await HubClient.CancelDownloadFiles(WebId, request, CancellationToken.None);
+		await _hubClient.CancelDownloadFiles(WebId, request, CancellationToken.None);
 	}
 }

@@ -13,7 +13,7 @@ internal class UserOptionsSaver : IUserOptionsApplier
         this.logger = logger;
     }
 
-    public void Save(UserOptions options)
+    public void ChangeConfiguration(UserOptions options)
     {
         var json = "";
         var filePath = PathsProvider.GetAppDataFilePath("Options.json");

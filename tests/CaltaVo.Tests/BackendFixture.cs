@@ -19,19 +19,34 @@ namespace CaltaVo.Tests;
 /// </summary>
 public sealed class BackendFixture : IDisposable
 {
-    private readonly Process _process;
+    private readonly int _port;
+    private Process _process = null!;
 
     public BackendFixture()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        _port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        Url = $"http://127.0.0.1:{port}";
+        Url = $"http://127.0.0.1:{_port}";
+        Start();
+    }
 
+    /// <summary>
+    /// Stops the backend, which drops every connection and forgets every session, and starts it
+    /// again on the same port.
+    /// </summary>
+    public void Restart()
+    {
+        Dispose();
+        Start();
+    }
+
+    private void Start()
+    {
         var dll = typeof(BackendFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
             .Single(a => a.Key == "StandInBackend").Value;
-        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {port}") { UseShellExecute = false })!;
+        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {_port}") { UseShellExecute = false })!;
 
         using var http = new HttpClient();
         var deadline = DateTime.UtcNow.AddSeconds(30);

@@ -4,10 +4,7 @@ using CaltaVo.Api;
 using CaltaVo.Clipboard.Windows;
 using CaltaVo.Clipboard.Windows.Models;
 using CaltaVo.Contracts;
-using CaltaVo.Events;
 using CaltaVo.FileTransfering.Windows;
-using CaltaVo.FileTransfering.Windows.EventArgs;
-using CaltaVo.FileTransfering.Windows.Models;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,12 +13,12 @@ using System.Windows.Threading;
 
 namespace CaltaVo;
 
-internal partial class MainViewModel : BindableBase
+internal partial class MainWindowViewModel : BindableBase
 {
     private async Task SendUrlToServerAsync(CancellationToken cancellationToken = default)
     {
         ResetConnection();
-        string id = await SendAsync(false, null, cancellationToken);
+        string id = await RegisterAsync(false, null, cancellationToken);
         Id = id;
         _qrCode.Update(QRCodeUrl);
     }
@@ -30,18 +27,19 @@ internal partial class MainViewModel : BindableBase
     /// async void: exceptions here are not observed by a caller. UI work is marshalled to the
     /// dispatcher; with no Application (shutdown), nothing happens.
     /// </summary>
-    private async void OnClientsChanged(ClientsInfo info)
+    private async void OnClientsChanged(ClientsCountEventArgs info)
     {
         Dispatcher dispatcher = Application.Current?.Dispatcher;
         if (dispatcher == null)
             return;
 
+        var previousCount = ClientsCount;
         await dispatcher.BeginInvoke(new Action(() => UpdateClients(info)));
 
-        // ClientsCount is compared after UpdateClients ran on the dispatcher, so it may already
-        // hold the new count. A notice only shows when the count rose and more than five seconds
-        // passed since _lastNotificationTime.
-        if (info.ClientsCount > ClientsCount && _lastNotificationTime.Add(TimeSpan.FromSeconds(5)) < DateTime.Now)
+        // The count before UpdateClients ran is compared, as UpdateClients sets the new one. A
+        // notice only shows when the count rose and more than five seconds passed since
+        // _lastNotificationTime.
+        if (info.ClientsCount > previousCount && _lastNotificationTime.Add(TimeSpan.FromSeconds(5)) < DateTime.Now)
             await dispatcher.BeginInvoke(new Action(() => ShowClientConnected(info)));
     }
 
@@ -57,19 +55,19 @@ internal partial class MainViewModel : BindableBase
         switch (_lastClipboardModel.Mode)
         {
             case ClipboardMode.Text:
-                request.Text = _lastClipboardModel.Text;
+                request = new ClipboardRequest { Text = _lastClipboardModel.Text };
                 break;
             case ClipboardMode.Image:
-                request.Image = _lastClipboardModel.Image;
+                request = new ClipboardRequest { Image = _lastClipboardModel.Image };
                 break;
             case ClipboardMode.Files:
                 // For files, an empty text is sent after the files themselves.
-                request.Text = "";
+                request = new ClipboardRequest { Text = "" };
                 if (_lastClipboardModel.Files != null)
                     await SendFilesAsync(_lastClipboardModel.Files);
                 break;
         }
 
-        await _signalRService.SetClipboardAsync(request, _cancellationTokenSource.Token);
+        await connection.SendClipboard(request, cancellationTokenSource.Token);
     }
 }

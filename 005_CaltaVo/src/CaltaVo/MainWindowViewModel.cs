@@ -19,7 +19,7 @@ namespace CaltaVo
 
       if (dialog.ShowDialog() == DialogResult.OK)
       {
-        await UploadFilesAsync(dialog.FileNames);
+        await SendFilesAsync(dialog.FileNames);
       }
     }
 
@@ -28,7 +28,7 @@ namespace CaltaVo
       var data = frame.Data;
       var info = frame.Info;
       var videoFrame = new VideoFrame(data, new FrameInfo(info.IsKeyFrame));
-      await connection.SendFrameAsync(videoFrame, cancellationTokenSource.Token);
+      await connection.SendVideoFrame(videoFrame, cancellationTokenSource.Token);
     }
 
     private async Task ConnectAsync(string id)

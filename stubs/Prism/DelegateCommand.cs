@@ -1,0 +1,28 @@
+/*
+ * Stand-in for Prism's DelegateCommand (Prism is not served here): an ICommand that runs an Action
+ * and can always execute.
+ */
+using System;
+using System.Windows.Input;
+
+namespace Prism.Commands;
+
+public class DelegateCommand : ICommand
+{
+    private readonly Action _execute;
+
+    public DelegateCommand(Action execute)
+    {
+        _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+    }
+
+    public event EventHandler? CanExecuteChanged
+    {
+        add { }
+        remove { }
+    }
+
+    public bool CanExecute(object? parameter) => true;
+
+    public void Execute(object? parameter) => _execute();
+}
