@@ -85,10 +85,14 @@ internal partial class MainWindowViewModel
         clipboardService.ClipboardUpdated += (_, e) => SendClipboardTextAsync(e);
     }
 
+    /// <summary>
+    /// The session's key. The window's id box binds to it two-way, so that setting the box's text
+    /// keeps the binding, but never writes it back (UpdateSourceTrigger Explicit).
+    /// </summary>
     public string? Id
     {
         get => _id;
-        private set
+        set
         {
             if (SetProperty(ref _id, value))
                 RaisePropertyChanged(nameof(QRCodeUrl));
