@@ -24,12 +24,21 @@ public sealed class BackendFixture : IDisposable
 
     public BackendFixture()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        _port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        _port = FreePort();
         Url = $"http://127.0.0.1:{_port}";
         Start();
+    }
+
+    /// <summary>
+    /// A port of 127.0.0.1 that nothing listens on.
+    /// </summary>
+    internal static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     /// <summary>

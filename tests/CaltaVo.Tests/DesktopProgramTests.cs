@@ -63,20 +63,11 @@ public class DesktopProgramTests(BackendFixture backend)
     [Fact]
     public async Task HealthCheckPicksTheReachableBackend()
     {
-        var dead = "http://127.0.0.1:" + FreePort();
+        var dead = "http://127.0.0.1:" + BackendFixture.FreePort();
         var resolver = new HealthCheckClient();
 
         Assert.Equal(backend.Url, await resolver.FindReachableServer(new[] { dead, backend.Url }));
-        Assert.Null(await resolver.FindReachableServer(new[] { dead, "http://127.0.0.1:" + FreePort() }));
-    }
-
-    private static int FreePort()
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        Assert.Null(await resolver.FindReachableServer(new[] { dead, "http://127.0.0.1:" + BackendFixture.FreePort() }));
     }
 
     [Fact]
