@@ -6,14 +6,39 @@ using System.Threading.Tasks;
 using CaltaVo.ScreenCapture.Windows;
 using CaltaVo.ScreenCapture.Windows.Services;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Xunit;
 
 namespace CaltaVo.Tests;
 
 public class ScreenCaptureTests : IDisposable
 {
-    private readonly ServiceProvider _provider =
-        new ServiceCollection().AddLogging().AddScreenCapture().BuildServiceProvider();
+    private readonly ErrorLog _errors = new();
+
+    private readonly ServiceProvider _provider;
+
+    public ScreenCaptureTests() =>
+        _provider = new ServiceCollection().AddLogging(b => b.AddProvider(_errors)).AddScreenCapture().BuildServiceProvider();
+
+    /// <summary>Keeps the exceptions that the capture logs.</summary>
+    private sealed class ErrorLog : ILoggerProvider, ILogger
+    {
+        public readonly ConcurrentQueue<Exception> Exceptions = new();
+
+        public ILogger CreateLogger(string categoryName) => this;
+
+        public IDisposable BeginScope<TState>(TState state) => this;
+
+        public bool IsEnabled(LogLevel logLevel) => true;
+
+        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception,
+            Func<TState, Exception?, string> formatter)
+        {
+            if (exception != null) Exceptions.Enqueue(exception);
+        }
+
+        public void Dispose() { }
+    }
 
     private readonly ConcurrentQueue<(int Width, int Height, bool IsKeyFrame)> _frames = new();
 
@@ -56,6 +81,28 @@ public class ScreenCaptureTests : IDisposable
         var count = _frames.Count;
         Thread.Sleep(200);
         Assert.Equal(count, _frames.Count);
+    }
+
+    [Fact]
+    public void AFrameStaysItsOwnWhileItsHandlerWaitsAndAFailedHandlerIsLogged()
+    {
+        var handled = 0;
+        var overwritten = 0;
+        Capture.Init(30, "auto", false, async frame =>
+        {
+            // Each handler outlasts a frame interval; every other one then fails, as a failed send.
+            var number = BitConverter.ToInt32(frame.Data.ToArray(), 12);
+            await Task.Delay(100);
+            if (BitConverter.ToInt32(frame.Data.ToArray(), 12) != number) Interlocked.Increment(ref overwritten);
+            if (Interlocked.Increment(ref handled) % 2 == 0) throw new InvalidOperationException("the send failed");
+        });
+
+        Capture.StartStreaming();
+        WaitFor(() => Volatile.Read(ref handled) >= 20);
+        Capture.StopStreaming();
+
+        Assert.Equal(0, Volatile.Read(ref overwritten));
+        WaitFor(() => _errors.Exceptions.Count(e => e.Message == "the send failed") >= 10);
     }
 
     [Fact]

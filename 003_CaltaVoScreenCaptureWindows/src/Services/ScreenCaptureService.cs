@@ -76,9 +76,10 @@ internal class ScreenCaptureService
         _logger = logger;
         _frameReadyCallback = FrameReadyHandler;
         _logCallback = LogHandler;
-        // The frame callback is registered once, before any Init, so it stays in place whichever
-        // screen is chosen later.
+        // The frame and log callbacks are registered once, before any Init, so they stay in place
+        // whichever screen is chosen later.
         OnFrameReady(_frameReadyCallback);
+        OnLog(_logCallback);
     }
 
     /// <summary>
@@ -198,9 +199,6 @@ internal class ScreenCaptureService
 
     private Func<ScreenFrame, Task>? _frameHandler;
 
-    // Buffer holding the most recent frame data
-    private byte[]? _lastFrameBuffer;
-
     // array pool for reduce unnecessary allocations
     private readonly ArrayPool<byte> _arrayPool = ArrayPool<byte>.Create();
 
@@ -211,22 +209,31 @@ internal class ScreenCaptureService
         // handler.
         if (frameDataPtr == IntPtr.Zero || length <= 0) return;
 
-        // Free previously stored frame if we had one
-        if (_lastFrameBuffer is not null)
-            _arrayPool.Return(_lastFrameBuffer);
-
-        // Only one rented buffer is held at a time, and the previous one is returned first.
-        _lastFrameBuffer = _arrayPool.Rent(length);
+        // Each frame rents its own buffer and returns it once its handler is done, as a handler may
+        // still be at work when the next frame arrives.
+        var frameBuffer = _arrayPool.Rent(length);
 
         // A rented array can be longer than requested, so the frame is sliced to exactly length
         // bytes.
-        var frameData = new Memory<byte>(_lastFrameBuffer, 0, length);
+        var frameData = new Memory<byte>(frameBuffer, 0, length);
 
         // Copy native memory to managed buffer
-        Marshal.Copy(frameDataPtr, _lastFrameBuffer, 0, length);
+        Marshal.Copy(frameDataPtr, frameBuffer, 0, length);
 
-        if (_frameHandler != null)
-            await _frameHandler.Invoke(new ScreenFrame(frameData, new ScreenFrameInfo(isKeyFrame)));
+        try
+        {
+            if (_frameHandler != null)
+                await _frameHandler.Invoke(new ScreenFrame(frameData, new ScreenFrameInfo(isKeyFrame)));
+        }
+        catch (Exception e)
+        {
+            // Nothing awaits this handler, so a failed frame is logged here and the next one goes on.
+            _logger.LogError(e, "Frame handler failed");
+        }
+        finally
+        {
+            _arrayPool.Return(frameBuffer);
+        }
     }
 
     private void LogHandler(string message, int logLevel)
