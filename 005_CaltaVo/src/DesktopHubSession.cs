@@ -43,9 +43,14 @@ internal partial class DesktopHubSession : IRemoteSessionHub, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
-        // StopSession is bounded to 3000 ms so disposal cannot hang.
-        var disposeToken = new CancellationTokenSource(3000);
-        await StopSession(disposeToken.Token);
+        // StopSession is bounded to 3000 ms so disposal cannot hang; past that the hub client is
+        // disposed all the same.
+        using var disposeToken = new CancellationTokenSource(3000);
+        try
+        {
+            await StopSession(disposeToken.Token);
+        }
+        catch (OperationCanceledException) { }
 
         if (contractedDesktopHubClient != null)
         {

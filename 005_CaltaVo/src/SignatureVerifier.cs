@@ -20,19 +20,19 @@ internal class SignatureVerifier
         {
             return false;
         }
-        int dataLength = 0;
-
-        if (!NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgCertCountParam, 0, null, ref dataLength))
-        {
-            return false;
-        }
-        byte[] pkcsData = new byte[dataLength];
-        NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgCertCountParam, 0, pkcsData, ref dataLength);
-        SignedCms signedCms = new SignedCms();
-
-        signedCms.Decode(pkcsData);
         try 
         {
+            int dataLength = 0;
+
+            if (!NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgCertCountParam, 0, null, ref dataLength))
+            {
+                return false;
+            }
+            byte[] pkcsData = new byte[dataLength];
+            NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgCertCountParam, 0, pkcsData, ref dataLength);
+            SignedCms signedCms = new SignedCms();
+
+            signedCms.Decode(pkcsData);
             signedCms.CheckSignature(true); // filtering out tempered files signatures.
             foreach (SignerInfo signer in signedCms.SignerInfos)
             {

@@ -51,6 +51,19 @@ public sealed class BackendFixture : IDisposable
         Start();
     }
 
+    /// <summary>
+    /// Freezes the backend: its connections stay open and nothing answers until Resume.
+    /// </summary>
+    public void Pause() => Signal("STOP");
+
+    public void Resume() => Signal("CONT");
+
+    private void Signal(string name)
+    {
+        using var kill = Process.Start("kill", $"-{name} {_process.Id}")!;
+        kill.WaitForExit();
+    }
+
     private void Start()
     {
         var dll = typeof(BackendFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()

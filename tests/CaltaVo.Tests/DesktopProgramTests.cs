@@ -61,6 +61,26 @@ public class DesktopProgramTests(BackendFixture backend)
     }
 
     [Fact]
+    public async Task ClosingGivesUpOnAStalledBackendAndStillDisconnects()
+    {
+        var host = new DesktopHost(backend);
+        await host.Get<MainWindowViewModel>().ConnectAsync(CancellationToken.None);
+        var session = host.Get<IRemoteSessionHub>();
+
+        backend.Pause();
+        try
+        {
+            host.Dispose();
+        }
+        finally
+        {
+            backend.Resume();
+        }
+
+        Assert.Equal(ConnectionState.Disconnected, session.State);
+    }
+
+    [Fact]
     public async Task HealthCheckPicksTheReachableBackend()
     {
         var dead = "http://127.0.0.1:" + BackendFixture.FreePort();
