@@ -17,10 +17,10 @@ public partial class App : Application
 
         var services = new ServiceCollection()
             .AddDesktop(AppDomain.CurrentDomain.BaseDirectory)
-            .AddSingleton<MainWindow2>()
+            .AddSingleton<LoginWindow>()
             .BuildServiceProvider();
 
-        var window = services.GetRequiredService<MainWindow2>();
+        var window = services.GetRequiredService<LoginWindow>();
         window.Closed += async (_, _) =>
         {
             try

@@ -14,7 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-internal partial class MainWindow2 : Window
+internal partial class LoginWindow : Window
 {
     #region Private Members
 
@@ -22,7 +22,7 @@ internal partial class MainWindow2 : Window
     private readonly IMessageDialog MessageDialog;
 
     //Loggger object for injection
-    private readonly ILogger<MainWindow2> Logger;
+    private readonly ILogger<LoginWindow> Logger;
 
     private readonly CancellationTokenSource TokenSource;
 
@@ -46,12 +46,12 @@ internal partial class MainWindow2 : Window
     ///
     /// NOTE: DONOT TOUCH THE CONSTRUCTOR
     /// </summary>
-    public MainWindow2(
+    public LoginWindow(
         IOptions<RootOptions> rootOptions,
         MainWindowViewModel mainWindowVm,
         IClipboardService clipboardService,
         IMessageDialog messageDialog,
-        ILogger<MainWindow2> logger,
+        ILogger<LoginWindow> logger,
         CancellationTokenSource cancellationTokenSource)
     {
         InitializeComponent();
