@@ -68,9 +68,7 @@ internal partial class LoginWindow : Window
         DataContext = MainVm;
 
         // The 5 second interval is the delay between losing focus and hiding the id.
-        var timer = new DispatcherTimer();
-        timer.Interval = TimeSpan.FromSeconds(5);
-        _hideTimer = timer;
+        _hideTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
         _hideTimer.Tick += HideTimer_Tick;
     }
     #endregion Constructors
@@ -89,7 +87,7 @@ internal partial class LoginWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix, Array.Empty<object?>());
+            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix);
 
             // Application.Current or its MainWindow can be null, so the null-conditional calls
             // avoid a second exception here.
@@ -144,7 +142,7 @@ internal partial class LoginWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix, Array.Empty<object?>());
+            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix);
         }
     }
 
@@ -216,7 +214,7 @@ internal partial class LoginWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix, Array.Empty<object?>());
+            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix);
         }
     }
 
@@ -236,7 +234,7 @@ internal partial class LoginWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix, Array.Empty<object?>());
+            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix);
         }
     }
 
@@ -272,7 +270,7 @@ internal partial class LoginWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix, Array.Empty<object?>());
+            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix);
         }
     }
 
@@ -294,7 +292,7 @@ internal partial class LoginWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix, Array.Empty<object?>());
+            Logger.LogError(exception, CaltaVo.Desktop.Properties.Resources.LogErrorPostfix);
         }
     }
 

@@ -38,7 +38,7 @@ public partial class OverlayWindow : Window, IDisposable
         {
             return;
         }
-        timer.RunAfterDelayAsync(() => Dispatcher.BeginInvoke(new Action(ResetIndicator), Array.Empty<object>()));
+        timer.RunAfterDelayAsync(() => Dispatcher.BeginInvoke(new Action(ResetIndicator)));
     }
     public void ResetIndicator()
     {

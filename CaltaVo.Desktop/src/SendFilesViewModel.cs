@@ -78,7 +78,7 @@ internal class SendFilesViewModel : FileTransferViewModelBase
 			await _hubClient.DownloadFilePart(webId, request, cancellationToken);
 
 			// Posted to the UI thread without waiting, so the next part's upload is not held up.
-			Application.Current.Dispatcher.BeginInvoke(new Action(() => ProgressValue += part.Length), Array.Empty<object>());
+			Application.Current.Dispatcher.BeginInvoke(new Action(() => ProgressValue += part.Length));
 
 			offset += part.Length;
 		}

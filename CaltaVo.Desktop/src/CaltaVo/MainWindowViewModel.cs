@@ -25,9 +25,7 @@ namespace CaltaVo
 
     private async Task SendFrameAsync(ScreenFrame frame)
     {
-      var data = frame.Data;
-      var info = frame.Info;
-      var videoFrame = new VideoFrame(data, new FrameInfo(info.IsKeyFrame));
+      var videoFrame = new VideoFrame(frame.Data, new FrameInfo(frame.Info.IsKeyFrame));
       await connection.SendVideoFrame(videoFrame, cancellationTokenSource.Token);
     }
 

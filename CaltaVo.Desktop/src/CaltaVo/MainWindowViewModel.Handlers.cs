@@ -18,8 +18,7 @@ internal partial class MainWindowViewModel : BindableBase
     private async Task SendUrlToServerAsync(CancellationToken cancellationToken = default)
     {
         ResetConnection();
-        string id = await RegisterAsync(false, null, cancellationToken);
-        Id = id;
+        Id = await RegisterAsync(false, null, cancellationToken);
         _qrCode.Update(QRCodeUrl);
     }
 
