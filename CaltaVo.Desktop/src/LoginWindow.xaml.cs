@@ -156,7 +156,7 @@ internal partial class LoginWindow : Window
         var length = newSecretKey.Length;
         // Empty is accepted (0 gives false), 1 to 5 characters are rejected, 6 to 32 pass and 33
         // or more are rejected. For example, a length of 4 gives 4 > 0, which is invalid.
-        var isInvalid = length < 6 ? length > 0 : length > 32;
+        var isInvalid = length < MainWindowViewModel.MinSecretKeyLength ? length > 0 : length > MainWindowViewModel.MaxSecretKeyLength;
         if (isInvalid)
         {
             var secretKeyLowerBoundMessage = CaltaVo.Desktop.Properties.Resources.MessageDialog_MinSecretKeyLength_Message;

@@ -26,8 +26,8 @@ namespace CaltaVo;
 /// </summary>
 internal partial class MainWindowViewModel
 {
-    private const int MinSecretKeyLength = 6;
-    private const int MaxSecretKeyLength = 32;
+    internal const int MinSecretKeyLength = 6;
+    internal const int MaxSecretKeyLength = 32;
     private const string DefaultFrontendUrl = "https://frontend.example/";
     private static readonly TimeSpan KeepAliveRetryDelay = TimeSpan.FromSeconds(5);
 
