@@ -33,8 +33,8 @@ internal partial class DesktopHubSession
     private const int VideoFrameCapacity = 8;
 
     private readonly ILogger<DesktopHubSession> _logger;
-    private readonly List<Task> ManagedScreenCasts = new();
-    private IDesktopHubClient? contractedDesktopHubClient;
+    private readonly List<Task> _broadcasts = new();
+    private IDesktopHubClient? _desktopHubClient;
     private Channel<VideoFrame>? VideoFrameChannel;
     private IRemoteObserver? _observer;
     private StartSessionRequest? _startSessionRequest;
@@ -50,20 +50,20 @@ internal partial class DesktopHubSession
 
     public event EventHandler<ClientsCountEventArgs>? ClientsCountChanged;
 
-    public ConnectionState State => contractedDesktopHubClient?.State ?? ConnectionState.Disconnected;
+    public ConnectionState State => _desktopHubClient?.State ?? ConnectionState.Disconnected;
 
     public async Task<string?> StartSession(string baseUrl, StartSessionRequest startSessionRequest,
         IRemoteObserver hubObserver, CancellationToken cancellationToken)
     {
-        if (contractedDesktopHubClient != null)
-            await contractedDesktopHubClient.DisposeAsync();
+        if (_desktopHubClient != null)
+            await _desktopHubClient.DisposeAsync();
 
         var hubConnection = new HubConnectionBuilder()
             .WithUrl(baseUrl.TrimEnd('/') + DesktopHubPath,
                 options => options.Headers[Headers.HardwareHash] = startSessionRequest.HardwareHash ?? string.Empty)
             .Build();
         var client = new DesktopHubClient(hubConnection);
-        contractedDesktopHubClient = client;
+        _desktopHubClient = client;
         _observer = hubObserver;
         RegisterHandlers(client, hubObserver);
         client.Closed += OnClosed;
@@ -82,7 +82,7 @@ internal partial class DesktopHubSession
     /// </summary>
     public async Task KeepAlive(CancellationToken cancellationToken)
     {
-        var client = contractedDesktopHubClient;
+        var client = _desktopHubClient;
         if (client == null || secretKey == null || _startSessionRequest == null || client.State != ConnectionState.Disconnected)
             return;
 
@@ -137,7 +137,7 @@ internal partial class DesktopHubSession
         InvokeFunction<CancelUploadFilesRequest, CancelUploadFilesResponse>(webId, nameof(CancelUploadFilesAsync),
             request, cancellationToken);
 
-    private bool IsConnected() => contractedDesktopHubClient?.State == ConnectionState.Connected;
+    private bool IsConnected() => _desktopHubClient?.State == ConnectionState.Connected;
 
     /// <summary>
     /// Events go to every web client of the session; while disconnected there is no one to tell.
@@ -145,7 +145,7 @@ internal partial class DesktopHubSession
     private async Task RaiseEvent<TEvent>(string eventName, TEvent eventArgs, CancellationToken cancellationToken)
     {
         if (IsConnected())
-            await contractedDesktopHubClient!.RaiseEvent(eventName, eventArgs, cancellationToken);
+            await _desktopHubClient!.RaiseEvent(eventName, eventArgs, cancellationToken);
     }
 
     private async Task InvokeFunction<TRequest, TResponse>(string webId, string functionName, TRequest request,
@@ -153,7 +153,7 @@ internal partial class DesktopHubSession
     {
         if (!IsConnected())
             throw new InvalidOperationException("The session is not connected.");
-        await contractedDesktopHubClient!.InvokeFunction<TRequest, TResponse>(webId, functionName, request, cancellationToken);
+        await _desktopHubClient!.InvokeFunction<TRequest, TResponse>(webId, functionName, request, cancellationToken);
     }
 
     private void RegisterHandlers(IDesktopHubClient client, IRemoteObserver observer)
@@ -181,13 +181,13 @@ internal partial class DesktopHubSession
         secretKey = key;
         _connectionId = client.ConnectionId;
 
-        ManagedScreenCasts.Add(Broadcast(
+        _broadcasts.Add(Broadcast(
             await client.SubscribeToStream<MouseEvent>(nameof(MouseEvent), WebStreamOptions, cancellationToken),
             observer.SendMouseEvent));
-        ManagedScreenCasts.Add(Broadcast(
+        _broadcasts.Add(Broadcast(
             await client.SubscribeToStream<KeyboardEvent>(nameof(KeyboardEvent), WebStreamOptions, cancellationToken),
             observer.SendKeyboardEvent));
-        ManagedScreenCasts.Add(Broadcast(
+        _broadcasts.Add(Broadcast(
             await client.SubscribeToStream<UploadFilePart>(nameof(UploadFilePart), WebStreamOptions, cancellationToken),
             observer.SendFilePart));
 
@@ -204,7 +204,7 @@ internal partial class DesktopHubSession
     private Task OnClosed(Exception? exception)
     {
         VideoFrameChannel?.Writer.TryComplete();
-        ManagedScreenCasts.Clear();
+        _broadcasts.Clear();
         if (exception != null)
             _logger.LogWarning(exception, "The session's connection is lost");
         ConnectionStateChanged?.Invoke(this, new ConnectionStateEventArgs(ConnectionState.Disconnected, secretKey!));

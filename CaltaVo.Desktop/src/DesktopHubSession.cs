@@ -10,9 +10,9 @@ using System.Threading.Tasks;
 internal partial class DesktopHubSession : IRemoteSessionHub, IAsyncDisposable
 {
     public async Task StopSession(CancellationToken cancellationToken) {
-        var client = contractedDesktopHubClient;
+        var client = _desktopHubClient;
         // A missing or disconnected client returns here, leaving the frame channel open and the
-        // casts untouched.
+        // broadcasts untouched.
         if (client == null || client.State == ConnectionState.Disconnected)
             return;
         if (VideoFrameChannel != null)
@@ -21,7 +21,7 @@ internal partial class DesktopHubSession : IRemoteSessionHub, IAsyncDisposable
             // drained.
             VideoFrameChannel.Writer.TryComplete();
         }
-        ManagedScreenCasts.Clear();
+        _broadcasts.Clear();
         if (secretKey != null)
         {
             await client.StopSession(new StopSessionRequest
@@ -38,7 +38,7 @@ internal partial class DesktopHubSession : IRemoteSessionHub, IAsyncDisposable
         if (!IsConnected())
             return Array.Empty<string>();
 
-        return await contractedDesktopHubClient.GetConnectedWebClients(cancellationToken);
+        return await _desktopHubClient.GetConnectedWebClients(cancellationToken);
     }
 
     public async ValueTask DisposeAsync()
@@ -52,10 +52,10 @@ internal partial class DesktopHubSession : IRemoteSessionHub, IAsyncDisposable
         }
         catch (OperationCanceledException) { }
 
-        if (contractedDesktopHubClient != null)
+        if (_desktopHubClient != null)
         {
 
-            await contractedDesktopHubClient.DisposeAsync();
+            await _desktopHubClient.DisposeAsync();
         }
 
     }
