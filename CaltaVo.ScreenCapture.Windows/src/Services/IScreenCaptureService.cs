@@ -36,8 +36,8 @@ public interface IScreenCaptureService : IDisposable
     /// <summary>
     /// Gets information about all available screens.
     /// </summary>
-    /// <returns>An array of screen models containing display information.</returns>
-    Models[] GetAllScreens();
+    /// <returns>An array with the information of each display.</returns>
+    DisplayInfo[] GetAllScreens();
 
     /// <summary>
     /// The output size of the encoded stream. StreamResizer.GetStreamSize gives a value suited to

@@ -156,12 +156,12 @@ internal class ScreenCaptureService
         SetStreamSizeInternal(size.Width, size.Height);
     }
 
-    public Models[] GetAllScreens()
+    public DisplayInfo[] GetAllScreens()
     {
         // The index follows Screen.AllScreens order, not the sorted output. Sorting by top then
         // left lists screens top to bottom, then left to right. DPI is reported as 0 here.
         return Screen.AllScreens
-            .Select((screen, index) => new Models(screen.DeviceName,
+            .Select((screen, index) => new DisplayInfo(screen.DeviceName,
                 new RCoreSize(screen.Bounds.Size.Width, screen.Bounds.Size.Height, 0, 0, screen.Bounds.Left,
                     screen.Bounds.Top), screen.BitsPerPixel, screen.Primary, index == _activeScreen))
             .OrderBy(x => x.Size.Top)

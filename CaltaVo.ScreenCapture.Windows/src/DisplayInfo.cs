@@ -8,4 +8,4 @@ namespace CaltaVo.ScreenCapture.Windows;
 /// <param name="BitsPerPixel">The color depth in bits per pixel.</param>
 /// <param name="IsPrimary">Indicates whether this is the primary display.</param>
 /// <param name="IsActive">Indicates whether this display is currently being captured.</param>
-public readonly record struct Models(string DeviceName, RCoreSize Size, int BitsPerPixel, bool IsPrimary, bool IsActive);
+public readonly record struct DisplayInfo(string DeviceName, RCoreSize Size, int BitsPerPixel, bool IsPrimary, bool IsActive);
