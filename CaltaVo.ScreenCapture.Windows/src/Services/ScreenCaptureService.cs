@@ -117,8 +117,8 @@ internal class ScreenCaptureService
 
         // State 0 counts as pending. It is polled up to 10 times at 100 ms, so the caller blocks
         // for at most about one second and goes on even if the state is still 0.
-        var x = 10;
-        while (x-- > 0 && GetInitStatus() == 0)
+        var attempts = 10;
+        while (attempts-- > 0 && GetInitStatus() == 0)
             Task.Delay(100).Wait();
 
         if (res) // preserve previously set screen if init failed
