@@ -34,7 +34,7 @@ class HealthCheckClient : IServerResolver
 
                 // Http request check.
                 Dictionary<int, Task<string>> tasks = baseUrls.Select(baseUrl => CheckServerAsync(client, baseUrl))
-                                                                    .ToDictionary(_ => _.Id, _ => _);
+                                                                    .ToDictionary(task => task.Id, task => task);
 
                 // No servers.
                 if (!tasks.Any())

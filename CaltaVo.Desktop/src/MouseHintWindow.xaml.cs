@@ -8,14 +8,14 @@ public partial class OverlayWindow : Window, IDisposable
 {
     internal Path IndicatorPath;
     private readonly object? _color;
-    private readonly string[] scolors = { "#0e73d3" ,"Red", "OrangeRed", "Orange", "Green" };
+    private readonly string[] colors = { "#0e73d3" ,"Red", "OrangeRed", "Orange", "Green" };
 
     private readonly CancellableDelay? timer = new CancellableDelay(2000);
     public OverlayWindow(int idx)
     {
         InitializeComponent();
         Topmost = true;
-        _color = new BrushConverter().ConvertFrom(scolors[idx % scolors.Length]);
+        _color = new BrushConverter().ConvertFrom(colors[idx % colors.Length]);
         IndicatorPath.Fill = (_color as Brush) ?? new SolidColorBrush(Color.FromRgb(0x08, 0x7e, 0xd5));
     }
     public void Move(double x, double y)
@@ -47,20 +47,20 @@ public partial class OverlayWindow : Window, IDisposable
     }
     public void UpdateFillForEvent(MouseEventType mouseEventType)
     {
-            Brush _brush = IndicatorPath.Fill;
+            Brush brush = IndicatorPath.Fill;
             switch (mouseEventType)
             {
                 case MouseEventType.ButtonDown:
-                    _brush = (new BrushConverter().ConvertFrom("Red") as Brush) ?? new SolidColorBrush(Color.FromRgb(0x08, 0x7e, 0xd5));
+                    brush = (new BrushConverter().ConvertFrom("Red") as Brush) ?? new SolidColorBrush(Color.FromRgb(0x08, 0x7e, 0xd5));
                     break;
                 case MouseEventType.ButtonUp:
-                    _brush = (_color as Brush) ?? new SolidColorBrush(Color.FromRgb(0x08, 0x7e, 0xd5));
+                    brush = (_color as Brush) ?? new SolidColorBrush(Color.FromRgb(0x08, 0x7e, 0xd5));
                     break;
                 default:
-                    _brush = IndicatorPath.Fill;
+                    brush = IndicatorPath.Fill;
                     break;
             }
-            IndicatorPath.Fill = _brush;
+            IndicatorPath.Fill = brush;
 
     }
     public void Dispose()
