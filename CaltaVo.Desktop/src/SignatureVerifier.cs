@@ -16,7 +16,7 @@ internal class SignatureVerifier
         IntPtr storeHandle = IntPtr.Zero;
         IntPtr messageHandle = IntPtr.Zero;
         int contentType = 0, formatType = 0, msgEncoding = 0;
-        if (!NativeCrypt32.CryptQueryObject(CertQueryConstants.CertQueryObjectFile, filePath, CertQueryConstants.CertQueryExpectedContentMask, CertQueryConstants.CmsgSignerInfoParam, 0, ref msgEncoding, ref contentType, ref formatType, ref storeHandle, ref messageHandle, ref certHandle))
+        if (!NativeCrypt32.CryptQueryObject(CertQueryConstants.CertQueryObjectFile, filePath, CertQueryConstants.CertQueryExpectedContentMask, CertQueryConstants.CertQueryFormatFlagAll, 0, ref msgEncoding, ref contentType, ref formatType, ref storeHandle, ref messageHandle, ref certHandle))
         {
             return false;
         }
@@ -24,12 +24,12 @@ internal class SignatureVerifier
         {
             int dataLength = 0;
 
-            if (!NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgCertCountParam, 0, null, ref dataLength))
+            if (!NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgEncodedMessage, 0, null, ref dataLength))
             {
                 return false;
             }
             byte[] pkcsData = new byte[dataLength];
-            NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgCertCountParam, 0, pkcsData, ref dataLength);
+            NativeCrypt32.CryptMsgGetParam(messageHandle, CertQueryConstants.CmsgEncodedMessage, 0, pkcsData, ref dataLength);
             SignedCms signedCms = new SignedCms();
 
             signedCms.Decode(pkcsData);
@@ -176,8 +176,8 @@ internal class SignatureVerifier
 
         private const int CryptQueryObjectFlagsEncodedItemsContainsContent = 8;
 
-        public const int CmsgSignerInfoParam = 14;
+        public const int CertQueryFormatFlagAll = 14;
 
-        public const int CmsgCertCountParam = 29;
+        public const int CmsgEncodedMessage = 29;
     }
 }
