@@ -72,7 +72,7 @@ public class BaseHubClient : IBaseHubClient
         // Raised after the start has begun but before it finishes, with a null argument; the
         // handler's returned task is not awaited.
         Connecting?.Invoke(null);
-        await Task.WhenAll(task);
+        await task;
     }
 
     public async Task StopAsync(CancellationToken cancellationToken = default)
