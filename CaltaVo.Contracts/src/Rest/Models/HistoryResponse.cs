@@ -31,7 +31,7 @@ namespace CaltaVo.Contracts.Rest.Models
         /// <summary>
         /// Defaults to the local current time when the JSON omits the field.
         /// </summary>
-        [JsonPropertyName("LatsDateUpdate")] public DateTime LatsDateUpdate { get; set; } = DateTime.Now;
+        [JsonPropertyName("LatsDateUpdate")] public DateTime LastDateUpdate { get; set; } = DateTime.Now;
 
         [JsonPropertyName("isOnline")] public bool isOnline { get; set; }
     }
